@@ -33,5 +33,9 @@ namespace SAOpenInstLib
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(10)]
 		public virtual extern bool SendCloud([MarshalAs(UnmanagedType.BStr)] string cloudName, [MarshalAs(UnmanagedType.BStr)] string collectionName);
+
+		public virtual extern event _DSAOpenInstEvents_OnSetColGroupTargetEventHandler OnSetColGroupTarget;
+
+		public virtual extern event _DSAOpenInstEvents_OnConnectToHardwareEventHandler OnConnectToHardware;
 	}
 }
