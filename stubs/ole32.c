@@ -119,9 +119,10 @@ static void CloseOutput(FILE *out)
 		fclose(out);
 }
 
-/* A BSTR's UTF-16 text, written as UTF-8. */
-static void PutText(FILE *out, const WCHAR *text)
+/* A field: its key and a BSTR's UTF-16 text, written as UTF-8. */
+static void PutName(FILE *out, const char *key, const WCHAR *text)
 {
+	fprintf(out, "\t%s=", key);
 	uint32_t length = text ? ((const uint32_t *)text)[-1] / 2 : 0;
 	for (uint32_t i = 0; i < length; i++)
 	{
@@ -193,12 +194,10 @@ static HRESULT SendMeasurements(Itf *self, BSTR collectionName, BSTR groupName, 
 	FILE *out = OpenOutput();
 	for (size_t i = 0; i < c->measurements.count; i += 6)
 	{
-		fputs("SendMeasurements\tcollection=", out);
-		PutText(out, collectionName);
-		fputs("\tgroup=", out);
-		PutText(out, groupName);
-		fputs("\ttarget=", out);
-		PutText(out, targetName);
+		fputs("SendMeasurements", out);
+		PutName(out, "collection", collectionName);
+		PutName(out, "group", groupName);
+		PutName(out, "target", targetName);
 		PutValues(out, offsetKeys, offsets, 2);
 		PutValues(out, keys, c->measurements.values + i, 6);
 		fputc('\n', out);
@@ -231,10 +230,9 @@ static HRESULT SendCloud(Itf *self, BSTR cloudName, BSTR collectionName, VARIANT
 	FILE *out = OpenOutput();
 	for (size_t i = 0; i < c->cloud.count; i += 3)
 	{
-		fputs("SendCloud\tcloud=", out);
-		PutText(out, cloudName);
-		fputs("\tcollection=", out);
-		PutText(out, collectionName);
+		fputs("SendCloud", out);
+		PutName(out, "cloud", cloudName);
+		PutName(out, "collection", collectionName);
 		PutValues(out, keys, c->cloud.values + i, 3);
 		fputc('\n', out);
 	}
