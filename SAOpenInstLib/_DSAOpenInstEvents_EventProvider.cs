@@ -56,10 +56,8 @@ namespace SAOpenInstLib
 
 		private void Init()
 		{
-			System.Runtime.InteropServices.UCOMIConnectionPoint iConnectionPoint = null;
-			Guid iidSAOpenInstEvents = new Guid(new byte[] { 0x19, 0x73, 0x22, 0x1c, 0x56, 0x62, 0x87, 0x4b, 0x88, 0xad, 0x89, 0xbc, 0x85, 0x10, 0x37, 0x94 });
-			this.m_ConnectionPointContainer.FindConnectionPoint(ref iidSAOpenInstEvents, out iConnectionPoint);
-			this.m_ConnectionPoint = iConnectionPoint;
+			Guid iidSAOpenInstEvents = typeof(_DSAOpenInstEvents).GUID;
+			this.m_ConnectionPointContainer.FindConnectionPoint(ref iidSAOpenInstEvents, out this.m_ConnectionPoint);
 			this.m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
@@ -85,9 +83,7 @@ namespace SAOpenInstLib
 						Init();
 					}
 					var eventSinkHelper = new _DSAOpenInstEvents_SinkHelper();
-					var cookie = 0;
-					this.m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-					eventSinkHelper.m_dwCookie = cookie;
+					this.m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
 					eventSinkHelper.m_OnSetColGroupTargetDelegate = value;
 					this.m_aEventSinkHelpers.Add(eventSinkHelper);
 				}
@@ -128,9 +124,7 @@ namespace SAOpenInstLib
 						Init();
 					}
 					var eventSinkHelper = new _DSAOpenInstEvents_SinkHelper();
-					var cookie = 0;
-					this.m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-					eventSinkHelper.m_dwCookie = cookie;
+					this.m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
 					eventSinkHelper.m_OnConnectToHardwareDelegate = value;
 					this.m_aEventSinkHelpers.Add(eventSinkHelper);
 				}
